@@ -28,6 +28,7 @@ namespace WebHostServices
         {
             GetServiceName();
             InitializeComponent();
+            InitLog();
         }
 
         private void GetServiceName()
@@ -56,6 +57,12 @@ namespace WebHostServices
 
         private void InitLog()
         {
+            if (!EventLog.SourceExists(ServiceName))
+            {
+                EventLog.CreateEventSource(ServiceName, "Application");
+            }
+            log.Source = ServiceName;
+            log.Log = "Application";
         }
 
         /// <summary>
@@ -114,6 +121,7 @@ namespace WebHostServices
         
         private void LogEvent(int p, string message)
         {
+            log.WriteEntry(message, (EventLogEntryType)p);
         }
 
         protected override void OnStop()

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -16,10 +17,36 @@ namespace WebHost.Tests
         private readonly string configPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.info");
         private readonly string settingPath = Path.Combine(Directory.GetCurrentDirectory(), "ServicesSetting.info");
 
+        private readonly string eventLogFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+        public WebSererServiceTests()
+        {
+            // Mono's EventLog keeps each entry as a file under this folder.
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + eventLogFolder);
+        }
+
         public void Dispose()
         {
             File.Delete(configPath);
             File.Delete(settingPath);
+            if (Directory.Exists(eventLogFolder))
+            {
+                Directory.Delete(eventLogFolder, true);
+            }
+        }
+
+        private static EventLogEntry[] Entries()
+        {
+            return new EventLog("Application").Entries.Cast<EventLogEntry>().ToArray();
+        }
+
+        private static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         private static void Invoke(WebSererService service, string name, params object[] args)
@@ -46,10 +73,7 @@ namespace WebHost.Tests
             Directory.CreateDirectory(Path.Combine(site, "sub"));
             File.WriteAllText(Path.Combine(site, "index.html"), "<p>home</p>");
             File.WriteAllBytes(Path.Combine(site, "sub", "data.bin"), new byte[] { 0, 1, 2, 255 });
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = FreePort();
             WriteConfig(site, port.ToString(), "/");
 
             Invoke(new WebSererService(), "OnStart", new object[] { new string[0] });
@@ -73,6 +97,31 @@ namespace WebHost.Tests
             Exception ex = Assert.Throws<Exception>(() => Invoke(new WebSererService(), "OnStart", new object[] { new string[0] }));
 
             Assert.StartsWith("RCPweb服务因为错误而停止。错误信息：", ex.Message);
+        }
+
+        [Fact]
+        public void LogsAMissingConfigAndStops()
+        {
+            Invoke(new WebSererService(), "OnStart", new object[] { new string[0] });
+
+            EventLogEntry[] entries = Entries();
+            Assert.Contains(entries, e => e.EntryType == EventLogEntryType.Error && e.Message.StartsWith("配置参数不足"));
+            Assert.Contains(entries, e => e.EntryType == EventLogEntryType.Information && e.Message.StartsWith("网站于"));
+        }
+
+        [Fact]
+        public void LogsTheStop()
+        {
+            WriteConfig(Path.GetTempPath(), FreePort().ToString(), "/");
+            WebSererService service = new WebSererService();
+            Invoke(service, "OnStart", new object[] { new string[0] });
+
+            Invoke(service, "OnStop");
+
+            EventLogEntry stop = Assert.Single(Entries());
+            Assert.Equal("RCPWebService", stop.Source);
+            Assert.Equal(EventLogEntryType.Information, stop.EntryType);
+            Assert.Matches("^网站于.+ 关闭！$", stop.Message);
         }
 
         [Fact]
