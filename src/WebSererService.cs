@@ -22,12 +22,13 @@ namespace WebHostServices
         private System.ComponentModel.IContainer components = null;
 
         /// <summary>
-        /// GetServiceName runs first, then InitializeComponent assigns ServiceName.
+        /// InitializeComponent runs first, so that the name from ServicesSetting.info replaces the
+        /// designer default.
         /// </summary>
         public WebSererService()
         {
-            GetServiceName();
             InitializeComponent();
+            GetServiceName();
             InitLog();
         }
 

@@ -125,6 +125,16 @@ namespace WebHost.Tests
         }
 
         [Fact]
+        public void ServiceTakesItsNameFromServicesSetting()
+        {
+            File.WriteAllText(settingPath, "mysvc\r\n");
+            Assert.Equal("mysvc", new WebSererService().ServiceName);
+
+            File.WriteAllText(settingPath, "\r\nMy service\r\n");
+            Assert.Equal("RCPWebService", new WebSererService().ServiceName);
+        }
+
+        [Fact]
         public void InstallerTakesServicesSettingOrTheDesignerValues()
         {
             ProjectInstaller installer = new ProjectInstaller();
