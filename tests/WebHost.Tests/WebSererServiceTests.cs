@@ -16,7 +16,6 @@ namespace WebHost.Tests
     {
         private readonly string configPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.info");
         private readonly string settingPath = Path.Combine(Directory.GetCurrentDirectory(), "ServicesSetting.info");
-
         private readonly string eventLogFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 
         public WebSererServiceTests()
@@ -61,6 +60,11 @@ namespace WebHost.Tests
             }
         }
 
+        private static void Start(WebSererService service)
+        {
+            Invoke(service, "OnStart", new object[] { new string[0] });
+        }
+
         private void WriteConfig(string folder, string port, string virtualPath)
         {
             File.WriteAllText(configPath, folder + "\r\n" + port + "\r\n" + virtualPath + "\r\n");
@@ -76,7 +80,7 @@ namespace WebHost.Tests
             int port = FreePort();
             WriteConfig(site, port.ToString(), "/");
 
-            Invoke(new WebSererService(), "OnStart", new object[] { new string[0] });
+            Start(new WebSererService());
 
             using (WebClient client = new WebClient())
             {
@@ -94,7 +98,7 @@ namespace WebHost.Tests
         {
             WriteConfig(Path.GetTempPath(), "eighty", "/");
 
-            Exception ex = Assert.Throws<Exception>(() => Invoke(new WebSererService(), "OnStart", new object[] { new string[0] }));
+            Exception ex = Assert.Throws<Exception>(() => Start(new WebSererService()));
 
             Assert.StartsWith("RCPweb服务因为错误而停止。错误信息：", ex.Message);
         }
@@ -102,7 +106,7 @@ namespace WebHost.Tests
         [Fact]
         public void LogsAMissingConfigAndStops()
         {
-            Invoke(new WebSererService(), "OnStart", new object[] { new string[0] });
+            Start(new WebSererService());
 
             EventLogEntry[] entries = Entries();
             Assert.Contains(entries, e => e.EntryType == EventLogEntryType.Error && e.Message.StartsWith("配置参数不足"));
@@ -114,7 +118,7 @@ namespace WebHost.Tests
         {
             WriteConfig(Path.GetTempPath(), FreePort().ToString(), "/");
             WebSererService service = new WebSererService();
-            Invoke(service, "OnStart", new object[] { new string[0] });
+            Start(service);
 
             Invoke(service, "OnStop");
 
