@@ -83,12 +83,12 @@ namespace WebHostServices
             }
             // config.info is split on CRLF into three lines: site folder, port, virtual path. For
             // example, "D:\site\r\n8080\r\n/" gives folder D:\site, port 8080 and path "/".
-            string[] strArray = strInfo.Split(new string[] { "\r\n" }, System.StringSplitOptions.None);
-            string strServiceName = strArray[0];
-            string strPort = strArray[1];
-            string strVirtualPath = strArray[2];
             try
             {
+                string[] strArray = strInfo.Split(new string[] { "\r\n" }, System.StringSplitOptions.None);
+                string strServiceName = strArray[0];
+                string strPort = strArray[1];
+                string strVirtualPath = strArray[2];
                 // The first line is passed as the physical folder argument. A port that is not a
                 // number makes int.Parse throw here.
                 Server server = new Server(int.Parse(strPort), strVirtualPath, strServiceName, false);

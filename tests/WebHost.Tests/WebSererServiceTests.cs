@@ -94,12 +94,16 @@ namespace WebHost.Tests
         }
 
         [Fact]
-        public void RefusesAPortThatIsNotANumber()
+        public void RefusesAPortThatIsNotANumberOrTooFewLines()
         {
             WriteConfig(Path.GetTempPath(), "eighty", "/");
 
             Exception ex = Assert.Throws<Exception>(() => Start(new WebSererService()));
 
+            Assert.StartsWith("RCPweb服务因为错误而停止。错误信息：", ex.Message);
+
+            File.WriteAllText(configPath, Path.GetTempPath() + "\n" + FreePort() + "\n/\n");
+            ex = Assert.Throws<Exception>(() => Start(new WebSererService()));
             Assert.StartsWith("RCPweb服务因为错误而停止。错误信息：", ex.Message);
         }
 
