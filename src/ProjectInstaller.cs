@@ -44,10 +44,10 @@ namespace WebHostServices
                 using (StreamReader sr = new StreamReader(strFilePath))
                 {
                     // The lines are read in order: service name, display name, description.
-                    // ReadLine returns null for any line the file lacks.
-                    serviceInstaller1.ServiceName = sr.ReadLine();
-                    serviceInstaller1.DisplayName = sr.ReadLine();
-                    serviceInstaller1.Description = sr.ReadLine();
+                    // A line the file lacks keeps the designer's value.
+                    serviceInstaller1.ServiceName = sr.ReadLine() ?? serviceInstaller1.ServiceName;
+                    serviceInstaller1.DisplayName = sr.ReadLine() ?? serviceInstaller1.DisplayName;
+                    serviceInstaller1.Description = sr.ReadLine() ?? serviceInstaller1.Description;
                 }
             }
         }
