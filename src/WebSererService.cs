@@ -77,7 +77,7 @@ namespace WebHostServices
             {
                 // GetConfig returns false only when config.info is missing or empty. The line
                 // count is not checked there.
-                LogEvent(1, "配置参数不足！至少需要三个：地址，端口和虚拟路径.");
+                LogEvent(EventLogEntryType.Error, "配置参数不足！至少需要三个：地址，端口和虚拟路径.");
                 Stop();
                 return;
             }
@@ -120,14 +120,14 @@ namespace WebHostServices
             return true;
         }
         
-        private void LogEvent(int p, string message)
+        private void LogEvent(EventLogEntryType type, string message)
         {
-            log.WriteEntry(message, (EventLogEntryType)p);
+            log.WriteEntry(message, type);
         }
 
         protected override void OnStop()
         {
-            LogEvent(4, "网站于" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " 关闭！");
+            LogEvent(EventLogEntryType.Information, "网站于" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " 关闭！");
         }
 
         /// <summary> 
