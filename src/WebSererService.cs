@@ -86,12 +86,12 @@ namespace WebHostServices
             try
             {
                 string[] strArray = strInfo.Split(new string[] { "\r\n" }, System.StringSplitOptions.None);
-                string strServiceName = strArray[0];
+                string strPhysicalPath = strArray[0];
                 string strPort = strArray[1];
                 string strVirtualPath = strArray[2];
                 // The first line is passed as the physical folder argument. A port that is not a
                 // number makes int.Parse throw here.
-                Server server = new Server(int.Parse(strPort), strVirtualPath, strServiceName, false);
+                Server server = new Server(int.Parse(strPort), strVirtualPath, strPhysicalPath, false);
                 server.Start();
             }
             catch (Exception ex)
