@@ -35,8 +35,8 @@ namespace WebHostServices
         {
             // The settings file is looked for beside the assembly by replacing the last path
             // segment. For example, C:\svc\WebHost.exe becomes C:\svc\ServicesSetting.info.
-            string strAssemBly =Assembly.GetExecutingAssembly().Location;
-            string[] aryAssemblyStrings = strAssemBly.Split(new string[] { "\\" },System.StringSplitOptions.None);
+            string strAssembly =Assembly.GetExecutingAssembly().Location;
+            string[] aryAssemblyStrings = strAssembly.Split(new string[] { "\\" },System.StringSplitOptions.None);
             aryAssemblyStrings[aryAssemblyStrings.Length - 1] = "ServicesSetting.info";
             string strFilePath = string.Join("\\",aryAssemblyStrings);
             if (File.Exists(strFilePath))

@@ -36,8 +36,8 @@ namespace WebHostServices
         {
             // ServicesSetting.info is looked for beside the assembly, the same file the installer
             // reads, so the installed name and the runtime name come from one place.
-            string strAssemBly = Assembly.GetExecutingAssembly().Location;
-            string[] aryAssemblyStrings = strAssemBly.Split(new string[] { "\\" }, System.StringSplitOptions.None);
+            string strAssembly = Assembly.GetExecutingAssembly().Location;
+            string[] aryAssemblyStrings = strAssembly.Split(new string[] { "\\" }, System.StringSplitOptions.None);
             aryAssemblyStrings[aryAssemblyStrings.Length - 1] = "ServicesSetting.info";
             string strFilePath = string.Join("\\", aryAssemblyStrings);
             if (File.Exists(strFilePath))
